@@ -148,12 +148,17 @@ namespace UTRegisterWrap
         /// <param name="sPath">保存路径</param>
         public static void SaveImage(UTCommonDOTNET.ImgInfo SrcInfo, String sPath)
         {
-            // The image is built from SrcInfo, saved to sPath and then disposed.
+            // The image is built from SrcInfo, saved to sPath and then disposed, even when the save fails.
             UTImg.UTImage img = new UTImg.UTImage();
-
-            img.FromImgInfo(SrcInfo);
-            img.Save(sPath);
-            img.Dispose();
+            try
+            {
+                img.FromImgInfo(SrcInfo);
+                img.Save(sPath);
+            }
+            finally
+            {
+                img.Dispose();
+            }
         }
         #endregion
 
