@@ -39,8 +39,7 @@ namespace UTRegisterWrap
                 }
                 // Every subset of exactly nMinRegPtsNum pairs is tried, so the number of kernel
                 // runs is the binomial coefficient of the pair count over that size.
-                int iClosedPairSize = nMinRegPtsNum;
-                Combination combination = new Combination(num.Length, iClosedPairSize);
+                Combination combination = new Combination(num.Length, nMinRegPtsNum);
                 //所有需要的点对的结果
                 List<List<int>> ListAllDesiredPairSets = new List<List<int>>();
                 while (combination.hasMore())
@@ -135,10 +134,8 @@ namespace UTRegisterWrap
                 ProjectiveMatFinder.RunProjectiveKernel(inspectPts, goldPts, ref model);
                 #endregion
             }
-            UTVectorF modelTemp = new UTVectorF();
             // The model is narrowed to float when stored in UTVectorF.
-            modelTemp = Switch_UTVectorF_doubleArray(model);
-            return modelTemp;
+            return Switch_UTVectorF_doubleArray(model);
         }
 
         /// <summary>
