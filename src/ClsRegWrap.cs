@@ -247,7 +247,7 @@ namespace UTRegisterWrap
                  {
                      //可以将原始图像配准到一个图像的特定区域中
                      //输出图像大小度可以指定，目标区域大小自动根据坐标确定
-                     byte* pDstMem = (byte*)(void*)di.pImgMem;
+                     byte* pDstMem = (byte*)di.pImgMem;
                      // The destination pointer is moved back by dstOrigin so that a warp addressed
                      // in dstOrigin-based coordinates lands at the start of di. Example: origin
                      // (10, 5), rowpitch 1024, 8 bits per pixel gives an offset of -(5*1024 + 10)
